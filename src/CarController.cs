@@ -921,7 +921,7 @@ public partial class CarController : MonoBehaviour
 	{
 		float alphaTarget = (float)parameters[0];
 		// Ping-pong: on completion the tween restarts toward the opposite alpha.
-		Tweener.AddTween(this, "alphaWrongWay", alphaTarget, wrongWayTime, wrongWayTween, (alphaTarget==1f? 0f: 1f));
+		Tweener.AddTween(this, "alphaWrongWay", alphaTarget, wrongWayTime, wrongWayTween, new object[]{alphaTarget==1f? 0f: 1f});
 	}
 		
 }

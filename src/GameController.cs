@@ -214,7 +214,7 @@ public class GameController : MonoBehaviour {
 			if(playerCharacter == 0)
 				charId++;
 			else if(playerCharacter == 1)
-				charId = charId==0? charId+1: charId;
+				charId = charId==0? charId: charId+1;
 
 			GameObject newKit; Material newMaterial; GameObject newCharacter;
 			// The last grid slot is kept for the player; all other slots become opponents.

@@ -73,7 +73,7 @@ public class LapTimeController : MonoBehaviour {
 				start = 0;
 				if(start == 0) {
 					tempLap++;
-					if(lapTime < bestTime)
+					if(tempLap > 0 && lapTime < bestTime)
 						bestTime = lapTime;
 					startLapTime = Time.time;
 					start = 1;

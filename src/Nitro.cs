@@ -59,7 +59,7 @@ public class Nitro : MonoBehaviour {
 			
 			// Adds only this frame's share of value spread over time seconds, capped so the total
 			// never exceeds value.
-			valueHelper = Mathf.Clamp(value * (Time.time - _time) / time, 0, value - valueHelper) - valueHelper;
+			valueHelper = Mathf.Clamp(value * (Time.time - _time) / time, 0, value) - total;
 			total += valueHelper;
 			
 			nitro = Mathf.Clamp(nitro + valueHelper, 0, maxNitros*valueNitro);
