@@ -47,7 +47,6 @@ namespace UnityEngine
 
 		/// <summary>Plays for the clip's length (forever when looping).</summary>
 		public void Play() { playingUntil = clip == null ? -1 : (loop ? float.MaxValue : Time.time + clip.length); }
-		public void Stop() { playingUntil = -1; }
 		public bool isPlaying { get { return Time.time < playingUntil; } }
 	}
 
@@ -95,7 +94,6 @@ namespace UnityEngine
 		}
 
 		public bool isPlaying { get { return states.Exists(s => s.enabled); } }
-		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
 
 		internal void Tick(float dt) {
 			foreach(AnimationState s in states) {
@@ -164,9 +162,7 @@ namespace UnityEngine
 		public void SetFloat(string property, float value) { floats[property] = value; }
 		public float GetFloat(string property) { float v; return floats.TryGetValue(property, out v) ? v : 0; }
 		public void SetColor(string property, Color value) { colors[property] = value; }
-		public Color GetColor(string property) { Color v; return colors.TryGetValue(property, out v) ? v : Color.white; }
 		public void SetTexture(string property, Texture value) { textures[property] = value; }
-		public Texture GetTexture(string property) { Texture v; return textures.TryGetValue(property, out v) ? v : null; }
 	}
 
 	public class Mesh : Object
@@ -179,12 +175,10 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh mesh;
-		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
 	}
 
 	public class Renderer : Component
 	{
-		public bool enabled = true;
 		public Material[] sharedMaterials = new Material[0];
 		bool instanced;
 
@@ -243,7 +237,6 @@ namespace UnityEngine
 	/// <summary>Counts what it is told to emit.</summary>
 	public class ParticleEmitter : Component
 	{
-		public bool emit = true;
 		public Vector3 worldVelocity;
 		public float minSize, maxSize, minEnergy, maxEnergy, minEmission, maxEmission;
 		public int emitted;

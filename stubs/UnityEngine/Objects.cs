@@ -167,7 +167,6 @@ namespace UnityEngine
 		public ParticleEmitter particleEmitter { get { return (ParticleEmitter)GetComponent(typeof(ParticleEmitter)); } }
 
 		/// <summary>Calls the method on every behaviour of this object that has it, at any visibility.</summary>
-		public void SendMessage(string methodName) { Send(methodName, null, false); }
 		public void SendMessage(string methodName, object value) { Send(methodName, value, true); }
 
 		void Send(string methodName, object value, bool hasValue) {
@@ -176,7 +175,6 @@ namespace UnityEngine
 					Engine.Call((MonoBehaviour)c, methodName, value, hasValue);
 		}
 
-		public void BroadcastMessage(string methodName) { Broadcast(methodName, null, false); }
 		public void BroadcastMessage(string methodName, object value) { Broadcast(methodName, value, true); }
 
 		void Broadcast(string methodName, object value, bool hasValue) {
@@ -287,7 +285,6 @@ namespace UnityEngine
 			set { localRot = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
 		}
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
 
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
@@ -304,7 +301,6 @@ namespace UnityEngine
 			return new Vector3(l.x / scale.x, l.y / scale.y, l.z / scale.z);
 		}
 
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
@@ -312,7 +308,6 @@ namespace UnityEngine
 			if(d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d, worldUp);
 		}
 
-		public int childCount { get { return children.Count; } }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 	}
 

@@ -19,7 +19,7 @@ namespace UnityEngine
 		public float mass = 1, drag, angularDrag = 0.05f;
 		public Vector3 centerOfMass;
 		public RigidbodyInterpolation interpolation;
-		public bool useGravity = true, isKinematic, freezeRotation;
+		public bool freezeRotation;
 		internal Vector3 acceleration;
 
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
@@ -44,7 +44,6 @@ namespace UnityEngine
 		public Vector3 point, normal;
 		public float distance;
 		public int triangleIndex;
-		public Transform transform { get { return collider.transform; } }
 	}
 
 	public class Collision
@@ -52,8 +51,6 @@ namespace UnityEngine
 		public Vector3 relativeVelocity;
 		public Collider collider;
 		public GameObject gameObject { get { return collider.gameObject; } }
-		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
-		public Transform transform { get { return collider.transform; } }
 	}
 
 	public abstract class Collider : Component
@@ -191,7 +188,7 @@ namespace UnityEngine
 	{
 		public Collider collider;
 		public Vector3 point, normal;
-		public float sidewaysSlip, forwardSlip;
+		public float sidewaysSlip;
 	}
 
 	/// <summary>Touches the first solid collider within suspensionDistance + radius below it.</summary>
@@ -205,7 +202,6 @@ namespace UnityEngine
 		internal bool touching;
 		internal WheelHit contact;
 
-		public bool isGrounded { get { return touching; } }
 		public bool GetGroundHit(out WheelHit hit) { hit = contact; return touching; }
 		public override Bounds bounds { get { return new Bounds(transform.position, Vector3.one * radius * 2); } }
 		internal override bool Raycast(Vector3 origin, Vector3 dir, out RaycastHit hit) { hit = new RaycastHit(); return false; }
@@ -244,7 +240,6 @@ namespace UnityEngine
 		}
 
 		static void Move(Rigidbody body, float dt, List<Collider> colliders) {
-			if(body.isKinematic) { body.acceleration = Vector3.zero; return; }
 			List<WheelCollider> wheels = body.gameObject.GetComponentsInChildren<WheelCollider>();
 			bool grounded = false;
 			foreach(WheelCollider w in wheels) {
@@ -265,7 +260,7 @@ namespace UnityEngine
 
 			Vector3 v = body.velocity + body.acceleration * dt;
 			body.acceleration = Vector3.zero;
-			if(!grounded && body.useGravity) v += gravity * dt;
+			if(!grounded) v += gravity * dt;
 			if(grounded) {
 				Vector3 fwd = Flat(body.transform.forward), right = Flat(body.transform.right);
 				float speed = Vector3.Dot(v, fwd), steer = 0, front = float.MinValue, back = float.MaxValue, lift = 0;

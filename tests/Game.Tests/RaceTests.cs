@@ -313,5 +313,5 @@ public class RaceTests
 
 static class VectorExtensions
 {
-	public static float magnitude(this Vector2 v) { return Mathf.Sqrt(v.x * v.x + v.y * v.y); }
+	public static float magnitude(this Vector2 v) { return (float)Math.Sqrt(v.x * v.x + v.y * v.y); }
 }

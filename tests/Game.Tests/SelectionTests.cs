@@ -132,13 +132,13 @@ public class SelectionTests
 		Engine.Frames(40);
 		Assert.Equal(next, cam.cameraSpots[1].currentTarget);
 		Animation anim = cam.cameraSpots[1].targets[next].animation;
-		Assert.True(anim.IsPlaying("enter"));
+		Assert.True(anim["enter"].enabled);
 		Engine.Frames(80);
-		Assert.True(anim.IsPlaying("pose"));
+		Assert.True(anim["pose"].enabled);
 		Engine.Frames(80);
-		Assert.True(anim.IsPlaying("idle"));
+		Assert.True(anim["idle"].enabled);
 		Engine.Frames(100);
-		Assert.True(anim.IsPlaying("idle"));
+		Assert.True(anim["idle"].enabled);
 
 		Click(new Vector2(next == 2 ? 100 : 209, 250), 40);
 		Assert.Equal(next == 2 ? 0 : 2, cam.cameraSpots[1].currentTarget);
