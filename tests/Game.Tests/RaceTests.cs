@@ -57,9 +57,12 @@ public class RaceTests
 		GameObject car = Player(game);
 		CarController c = Play.Car(car);
 		Engine.Frames(110);
+		Quaternion wheel = c.wheelFL.localRotation, engine = c.engine.localRotation;
 		Engine.SetAxis("Vertical", 1);
 		Engine.Frames(50);
 		Assert.True(c.velo > 2);
+		Assert.NotEqual(wheel, c.wheelFL.localRotation);
+		Assert.NotEqual(engine, c.engine.localRotation);
 		Assert.True(c.collBL.motorTorque > 0);
 		Assert.Equal(0, c.collFL.motorTorque);
 		float heading = car.transform.eulerAngles.y;
@@ -242,6 +245,8 @@ public class RaceTests
 		Assert.True(game.cam.noise);
 		Assert.True(nitro.nitro < 10);
 		Assert.True(game.audioNitroStart.isPlaying);
+		Engine.Frames(10);
+		Assert.True(Engine.LastDrawn.Exists(d => d.texture != null && d.texture.name.StartsWith("nitroExplosion")));
 		Engine.Frames(120);
 		Assert.Equal(0, nitro.nitro);
 		Assert.False(nitro.UsingNitro);
@@ -278,6 +283,7 @@ public class RaceTests
 			Assert.StartsWith("exchangeRaceData(flash, 5, 2, 00:", results);
 			Assert.Contains(", 1, 1, " + ServerConnection.GenerateSecretHash("1") + ")", results);
 			Assert.Equal(0, Time.timeScale);
+			Assert.True(Play.Drew("black"));
 		}
 		ServerConnection.servlet = "http://127.0.0.1:9/";
 		GameController again = Play.Race();
