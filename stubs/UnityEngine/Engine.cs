@@ -266,8 +266,8 @@ namespace UnityEngine
 			try {
 				object result = m.Invoke(b, m.GetParameters().Length == 0 ? null : new object[] { hasValue ? value : null });
 				if(result is System.Collections.IEnumerator) b.StartCoroutine((System.Collections.IEnumerator)result);
-			} catch(TargetInvocationException e) {
-				Error(b.GetType().Name + "." + method + ": " + e.InnerException);
+			} catch(Exception e) {
+				Error(b.GetType().Name + "." + method + ": " + (e is TargetInvocationException ? e.InnerException : e));
 			}
 		}
 

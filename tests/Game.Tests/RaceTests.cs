@@ -294,6 +294,7 @@ public class RaceTests
 		Drive.To(Player(again), again.startGate);
 		Assert.True(Drive.Until(() => Engine.PageCalls.Exists(p => p.StartsWith("exchangeRaceData")), 1000));
 		Assert.Matches(@", , 0, [0-9a-f]{40}\)$", Engine.PageCalls.Find(p => p.StartsWith("exchangeRaceData")));
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]

@@ -88,6 +88,7 @@ public class SelectionTests
 		Engine.Frames(1);
 		Assert.False(game);
 		Assert.Contains((Material[])UnityEngine.Object.FindObjectsOfType(typeof(Material)), m => m.shader.name == "Diffuse");
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -149,6 +150,7 @@ public class SelectionTests
 		Click(Next, 5);
 		Assert.Equal(next == 2 ? 0 : 2, GameController.playerCharacter);
 		Assert.Equal("Race", Application.loadedLevelName);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -217,6 +219,7 @@ public class SelectionTests
 		Engine.Frames(1);
 		Assert.False(game);
 		Assert.NotNull(Play.Find<GameController>());
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
