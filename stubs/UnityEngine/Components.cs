@@ -169,7 +169,6 @@ namespace UnityEngine
 	{
 		public Vector3[] vertices = new Vector3[0];
 		public int[] triangles = new int[0];
-		public Bounds bounds { get { return Bounds.Around(vertices); } }
 	}
 
 	public class MeshFilter : Component

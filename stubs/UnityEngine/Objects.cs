@@ -51,15 +51,7 @@ namespace UnityEngine
 		public static void Destroy(Object o) { if(!IsNull(o)) Engine.DestroyLater(o); }
 		public static void DestroyImmediate(Object o) { if(!IsNull(o)) Engine.DestroyNow(o); }
 
-		public static Object Instantiate(Object original) {
-			if(original is GameObject) return Cloner.Clone((GameObject)original);
-			if(original is Component) {
-				Component c = (Component)original;
-				GameObject clone = Cloner.Clone(c.gameObject);
-				return clone.GetComponent(c.GetType());
-			}
-			return Cloner.CloneAsset(original);
-		}
+		public static Object Instantiate(Object original) { return Cloner.Clone((GameObject)original); }
 
 		public static Object FindObjectOfType(Type type) {
 			Object[] all = FindObjectsOfType(type);
@@ -355,13 +347,6 @@ namespace UnityEngine
 			foreach(Transform child in src.transform)
 				CloneTree(child.gameObject, go.transform, map, pairs);
 			return go;
-		}
-
-		public static Object CloneAsset(Object original) {
-			Object o = (Object)Activator.CreateInstance(original.GetType(), true);
-			CopyFields(original, o, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
-			o.name = original.name + "(Clone)";
-			return o;
 		}
 
 		/// <summary>Engine components copy all their state; scripts their public and
