@@ -216,7 +216,7 @@ namespace UnityEngine
 		internal static void Reset() { touchingPairs.Clear(); }
 
 		static List<Collider> Colliders() {
-			return ((Collider[])Object.FindObjectsOfType(typeof(Collider))).ToList();
+			return new List<Collider>((Collider[])Object.FindObjectsOfType(typeof(Collider)));
 		}
 
 		/// <summary>Every collider along the ray, triggers included.</summary>
@@ -229,8 +229,6 @@ namespace UnityEngine
 			}
 			return hits.ToArray();
 		}
-
-		static List<T> ToList<T>(this T[] a) { return new List<T>(a); }
 
 		internal static void Step(float dt) {
 			List<Collider> colliders = Colliders();
