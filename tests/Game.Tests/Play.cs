@@ -42,11 +42,11 @@ public static class Play
 public static class Drive
 {
 	/// <summary>Runs frames until the condition holds, letting real time pass for the score server.</summary>
-	public static bool Until(Func<bool> condition, int maxFrames = 3000) {
+	public static bool Until(Func<bool> condition, int maxFrames = 3000, int sleepMs = 0) {
 		for(int i = 0; i < maxFrames; i++) {
 			if(condition()) return true;
 			Engine.Frame();
-			if(i % 20 == 0) System.Threading.Thread.Sleep(1);
+			System.Threading.Thread.Sleep(sleepMs);
 		}
 		return condition();
 	}

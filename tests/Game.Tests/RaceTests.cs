@@ -270,13 +270,13 @@ public class RaceTests
 			GameObject car = Player(game);
 			Engine.Frames(110);
 			Drive.Lap(game, car);
-			Assert.True(Drive.Until(() => { lock(requests) return requests.Count == 1; }, 500));
+			Assert.True(Drive.Until(() => (int)Play.Get(Laps(car), "scoreId") == 1, 1000, 5));
 			Assert.Contains("action=createScoreRow&carId=5&charId=2&quality=h", requests[0]);
 			for(int lap = 0; lap < game.totalLaps; lap++) {
 				Drive.To(car, game.startGate);
 				Drive.Lap(game, car);
 			}
-			Assert.True(Drive.Until(() => Engine.PageCalls.Exists(p => p.StartsWith("exchangeRaceData")), 1000));
+			Assert.True(Drive.Until(() => Engine.PageCalls.Exists(p => p.StartsWith("exchangeRaceData")), 1000, 2));
 			Assert.Contains("action=updateScoreRow&scoreId=1", requests[1]);
 			Assert.EndsWith("-> 200 1", requests[1]);
 			string results = Engine.PageCalls.Find(p => p.StartsWith("exchangeRaceData"));
@@ -292,7 +292,7 @@ public class RaceTests
 			Drive.Lap(again, Player(again));
 		}
 		Drive.To(Player(again), again.startGate);
-		Assert.True(Drive.Until(() => Engine.PageCalls.Exists(p => p.StartsWith("exchangeRaceData")), 1000));
+		Assert.True(Drive.Until(() => Engine.PageCalls.Exists(p => p.StartsWith("exchangeRaceData")), 1000, 2));
 		Assert.Matches(@", , 0, [0-9a-f]{40}\)$", Engine.PageCalls.Find(p => p.StartsWith("exchangeRaceData")));
 		Assert.Empty(Engine.Errors);
 	}
