@@ -157,10 +157,8 @@ namespace UnityEngine
 				Errors.Add("Level '" + name + "' is not registered");
 				return;
 			}
-			foreach(GameObject go in scene.ToArray())
-				if(go.active)
-					foreach(Component c in go.components.ToArray())
-						if(c is MonoBehaviour && ((MonoBehaviour)c).enabled && ((MonoBehaviour)c).awake) Call((MonoBehaviour)c, "OnDisable");
+			foreach(MonoBehaviour b in Live<MonoBehaviour>())
+				if(b.enabled && b.awake) Call(b, "OnDisable");
 			foreach(Object o in objects.ToArray())
 				if(o.level == levelSerial) o.destroyed = true;
 			objects.RemoveAll(o => o.destroyed);
@@ -242,14 +240,17 @@ namespace UnityEngine
 				}
 		}
 
-		static List<T> Live<T>() where T : Component {
-			List<T> list = new List<T>();
+		/// <summary>Components of the type on active scene objects.</summary>
+		internal static List<Component> Live(Type type) {
+			List<Component> list = new List<Component>();
 			foreach(GameObject go in scene.ToArray())
 				if(go.active && go.InScene)
 					foreach(Component c in go.components)
-						if(c is T && !c.destroyed) list.Add((T)c);
+						if(type.IsInstanceOfType(c) && !c.destroyed) list.Add(c);
 			return list;
 		}
+
+		static List<T> Live<T>() where T : Component { return Live(typeof(T)).ConvertAll(c => (T)c); }
 
 		static void Broadcast(string method) { Broadcast(method, null, false, true); }
 

@@ -63,10 +63,7 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfType(Type type) {
 			List<Object> found = new List<Object>();
 			if(typeof(Component).IsAssignableFrom(type)) {
-				foreach(GameObject go in Engine.SceneObjects())
-					if(go.active)
-						foreach(Component c in go.components)
-							if(type.IsInstanceOfType(c) && !c.destroyed) found.Add(c);
+				found.AddRange(Engine.Live(type));
 			} else {
 				foreach(Object o in Engine.AllObjects())
 					if(type.IsInstanceOfType(o)) found.Add(o);
