@@ -298,15 +298,23 @@ namespace UnityEngine
 		/// <summary>Trigger enter and exit for a body's collider and a trigger; collision enter, stay
 		/// and exit for the colliders of two bodies.</summary>
 		static void Overlaps(List<Collider> colliders) {
-			List<Collider> moving = colliders.FindAll(c => c.enabled && !(c is WheelCollider) && c.attachedRigidbody != null);
-			HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
-			foreach(Collider a in moving)
-				foreach(Collider b in colliders) {
-					if(!b.enabled || b is WheelCollider || a == b || b.attachedRigidbody == a.attachedRigidbody) continue;
-					bool trigger = a.isTrigger || b.isTrigger;
-					if(!trigger && (b.attachedRigidbody == null || a.GetHashCode() > b.GetHashCode())) continue;
-					if(a.bounds.Intersects(b.bounds)) now.Add((a, b));
+			Dictionary<Collider, Bounds> box = new Dictionary<Collider, Bounds>();
+			Dictionary<Collider, Rigidbody> body = new Dictionary<Collider, Rigidbody>();
+			foreach(Collider c in colliders)
+				if(c.enabled && !(c is WheelCollider)) {
+					box[c] = c.bounds;
+					body[c] = c.attachedRigidbody;
 				}
+			HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
+			foreach(Collider a in body.Keys) {
+				if(body[a] == null) continue;
+				foreach(Collider b in body.Keys) {
+					if(a == b || body[b] == body[a]) continue;
+					bool trigger = a.isTrigger || b.isTrigger;
+					if(!trigger && (body[b] == null || a.GetHashCode() > b.GetHashCode())) continue;
+					if(box[a].Intersects(box[b])) now.Add((a, b));
+				}
+			}
 			foreach((Collider, Collider) p in now) {
 				bool trigger = p.Item1.isTrigger || p.Item2.isTrigger;
 				if(trigger && touchingPairs.Contains(p)) continue;
