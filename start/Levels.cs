@@ -41,6 +41,7 @@ public static class Levels
 	static AudioSource Sound(GameObject parent, string name, float length) {
 		AudioSource a = (AudioSource)Child(parent, name, Vector3.zero).AddComponent(typeof(AudioSource));
 		a.clip = new AudioClip(name, length);
+		a.playOnAwake = false;
 		return a;
 	}
 
@@ -114,6 +115,7 @@ public static class Levels
 		gui.selectionCamera = selectionCamera;
 		gui.audioNext = (AudioSource)cam.GetComponent(typeof(AudioSource));
 		gui.audioNext.clip = new AudioClip("next", 0.3f);
+		gui.audioNext.playOnAwake = false;
 		gui.fullScreenTexture = Tex("fullScreen", 38, 23);
 		gui.exitTexture = Tex("exit", 38, 23);
 		gui.selectMachineTexture = Tex("selectMachine", 300, 500);
@@ -323,6 +325,7 @@ public static class Levels
 		c.engineShakeSpeed = 20;
 		c.engineShakeRange = new Vector3(1, 1, 1);
 		c.screech = Sound(car, "screech", 1);
+		c.screech.loop = c.screech.playOnAwake = true;
 		c.crash = Sound(car, "crash", 0.8f);
 		GameObject dust = Child(car, "Dust", Vector3.zero);
 		dust.AddComponent(typeof(ParticleEmitter));

@@ -42,7 +42,7 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1, pitch = 1;
-		public bool loop;
+		public bool loop, playOnAwake = true;
 		float playingUntil = -1;
 
 		/// <summary>Plays for the clip's length (forever when looping).</summary>

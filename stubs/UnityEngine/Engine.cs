@@ -30,7 +30,7 @@ namespace UnityEngine
 		static List<Object> objects = new List<Object>();
 		static List<GameObject> scene = new List<GameObject>();
 		static List<Object> toDestroy = new List<Object>();
-		static List<MonoBehaviour> deferred = new List<MonoBehaviour>();
+		static List<Behaviour> deferred = new List<Behaviour>();
 		static int deferDepth;
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		static Dictionary<string, Action> levels = new Dictionary<string, Action>();
@@ -212,19 +212,24 @@ namespace UnityEngine
 		{
 			public void Dispose() {
 				if(--deferDepth > 0) return;
-				List<MonoBehaviour> wake = new List<MonoBehaviour>(deferred);
+				List<Behaviour> wake = new List<Behaviour>(deferred);
 				deferred.Clear();
-				foreach(MonoBehaviour b in wake) Wake(b);
+				foreach(Behaviour b in wake) Wake(b);
 			}
 		}
 
 		/// <summary>While a level is built or a prefab cloned, Awake waits until all fields are set.</summary>
 		internal static IDisposable Deferring() { deferDepth++; return new DeferScope(); }
 
-		/// <summary>Awake once, then OnEnable, for a behaviour on an active scene object.</summary>
-		internal static void Wake(MonoBehaviour b) {
-			if(b.destroyed || !b.gameObject.InScene || !b.gameObject.active) return;
-			if(deferDepth > 0) { if(!deferred.Contains(b)) deferred.Add(b); return; }
+		/// <summary>Awake once, then OnEnable, for a behaviour on an active scene object; an
+		/// AudioSource set to play on awake plays its clip.</summary>
+		internal static void Wake(Behaviour c) {
+			if(c.destroyed || !c.gameObject.InScene || !c.gameObject.active) return;
+			if(deferDepth > 0) { if(!deferred.Contains(c)) deferred.Add(c); return; }
+			AudioSource a = c as AudioSource;
+			if(a != null && a.playOnAwake && a.enabled) a.Play();
+			MonoBehaviour b = c as MonoBehaviour;
+			if(b == null) return;
 			if(!b.awake) {
 				b.awake = true;
 				Call(b, "Awake");

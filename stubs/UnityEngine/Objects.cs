@@ -108,9 +108,8 @@ namespace UnityEngine
 				if(!InScene) return;
 				foreach(Component c in components.ToArray()) {
 					MonoBehaviour b = c as MonoBehaviour;
-					if(b == null) continue;
-					if(value) Engine.Wake(b);
-					else if(b.enabled && b.awake) Engine.Call(b, "OnDisable");
+					if(value && c is Behaviour) Engine.Wake((Behaviour)c);
+					else if(b != null && b.enabled && b.awake) Engine.Call(b, "OnDisable");
 				}
 			}
 		}
@@ -127,7 +126,7 @@ namespace UnityEngine
 					AddComponent(r.m_Type0);
 			Component c = (Component)Activator.CreateInstance(type);
 			Attach(c);
-			if(c is MonoBehaviour && InScene && isActive) Engine.Wake((MonoBehaviour)c);
+			if(c is Behaviour && InScene && isActive) Engine.Wake((Behaviour)c);
 			return c;
 		}
 
@@ -315,7 +314,7 @@ namespace UnityEngine
 				foreach(Component[] p in pairs) {
 					CopyFields(p[0], p[1], map);
 					if(p[0] is Behaviour) ((Behaviour)p[1]).enabled = ((Behaviour)p[0]).enabled;
-					if(p[1] is MonoBehaviour) Engine.Wake((MonoBehaviour)p[1]);
+					if(p[1] is Behaviour) Engine.Wake((Behaviour)p[1]);
 				}
 			}
 			return root;

@@ -58,9 +58,12 @@ public class RaceTests
 		CarController c = Play.Car(car);
 		Engine.Frames(110);
 		Quaternion wheel = c.wheelFL.localRotation, engine = c.engine.localRotation;
+		float pitch = car.audio.pitch;
 		Engine.SetAxis("Vertical", 1);
 		Engine.Frames(50);
 		Assert.True(c.velo > 2);
+		Assert.True(car.audio.isPlaying);
+		Assert.True(car.audio.pitch > pitch);
 		Assert.NotEqual(wheel, c.wheelFL.localRotation);
 		Assert.NotEqual(engine, c.engine.localRotation);
 		Assert.True(c.collBL.motorTorque > 0);
@@ -81,7 +84,7 @@ public class RaceTests
 		Engine.Frames(2);
 		Assert.True(skids.numMarks > 0);
 		Assert.True(dust.emitted > 0);
-		Assert.True(c.screech.volume > 0.1f);
+		Assert.True(c.screech.volume > 0.1f && c.screech.isPlaying);
 
 		GameObject other = game.GetRacers()[0];
 		Drive.To(car, other.transform, 0);
