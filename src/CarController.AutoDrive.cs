@@ -64,7 +64,7 @@ public partial class CarController
 			sign = (Vector3.Dot(normalRef, transform.up) < 0)? -1f: 1f;
 			steer = sign * Mathf.Clamp01(targetAngle / maxSteer);
 
-			// randomDrive is out of 10: 5 for dumb cars, 10 for smart ones.
+			// randomDrive is out of 10: 5 to 6 for dumb cars, 10 for smart ones.
 			motorCar = randomDrive / 10f;
 			if(inBrakeZone)
 			{

@@ -574,7 +574,7 @@ public partial class CarController : MonoBehaviour
 	    {	
 	        if((transform.tag)=="Dumb")
 	        {
-				randomDrive = UnityEngine.Random.Range(5,6);
+				randomDrive = UnityEngine.Random.Range(5f,6f);
 				timeLeft = 2;
 			}
 			else if((transform.tag)=="Smart" || (transform.tag)=="Player")

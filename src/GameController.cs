@@ -932,10 +932,11 @@ public class GameController : MonoBehaviour {
 			standByCars.Remove(respawnCar);
 		}
 		
-		// The respawn history is cleared only when nothing was blocked this frame, so blocked cars
-		// are retried against it on the next frame.
+		// Entries 0.9 seconds old or more can block no later request, so the history drops them,
+		// but only when nothing was blocked this frame, so blocked cars are retried against it on
+		// the next frame.
 		if(respawnStandBy) {
-			respawnedCars.Clear();
+			respawnedCars.RemoveAll(delegate(RespawnCarData respawnedCar) { return Time.time - respawnedCar.respawnTime >= 0.9f; });
 		}
 	}
 }

@@ -103,10 +103,10 @@ public class SelectionCamera : MonoBehaviour
 		if(spot == currentSpot) {
 			GoToTargetNow(t);
 		} else {
-			cameraSpots[spot].currentTarget = t;
+			cameraSpots[spot].currentTarget = Mathf.Clamp(t, 0, cameraSpots[spot].targets.Length-1);
 			// The start pose is shifted by the target's offset from target 0. With start (0,2,-5),
 			// target 0 at (0,0,0) and target 2 at (3,0,0), the camera returns to (3,2,-5).
-			cameraSpots[spot].LastPosition = cameraSpots[spot].startTransform.position + (cameraSpots[spot].targets[t].position - cameraSpots[spot].targets[0].position);
+			cameraSpots[spot].LastPosition = cameraSpots[spot].startTransform.position + (cameraSpots[spot].GetCurrentTarget().position - cameraSpots[spot].targets[0].position);
 			cameraSpots[spot].LastRotation = cameraSpots[spot].startTransform.rotation;
 		}
 	}
@@ -124,7 +124,7 @@ public class SelectionCamera : MonoBehaviour
 	}
 	
 	public void GoToTarget(int t) {
-		if(t != cameraSpots[currentSpot].currentTarget) {
+		if(Mathf.Clamp(t, 0, cameraSpots[currentSpot].targets.Length-1) != cameraSpots[currentSpot].currentTarget) {
 			// The old target is hidden only after the transition. Spot and target indices are
 			// captured now because currentTarget changes next.
 			Tweener.AddTween(
@@ -178,7 +178,7 @@ public class SelectionCamera : MonoBehaviour
 	}
 	
 	public void GoToSpot(int s) {
-		if(cameraSpots.Length > 0 && s != currentSpot) {
+		if(cameraSpots.Length > 0 && Mathf.Clamp(s, 0, cameraSpots.Length-1) != currentSpot) {
 			Tweener.AddTween(
 				cameraSpots[currentSpot].GetCurrentTarget().gameObject,
 				spotTransitionLength,

@@ -74,8 +74,8 @@ public class SelectionGUI : MonoBehaviour {
 	
 	private float yRelativeCharacter = 0.422f;
 	private float yRelativeMachine = 0.392f;
-	private float yRelativeBackButton = 0.426f * Screen.height + 70;
-	private float yRelativeNextButton = 0.426f * Screen.height;
+	private float yRelativeBackButton;
+	private float yRelativeNextButton;
 	
 	void Start ()
 	{
@@ -105,6 +105,8 @@ public class SelectionGUI : MonoBehaviour {
 		}		
 		
 		oldScreenHeight = Screen.height;
+		yRelativeBackButton = 0.426f * Screen.height + 70;
+		yRelativeNextButton = 0.426f * Screen.height;
 		
 		var machineIndex = (int)currentMachine;
 		ySelectedMachine = yRelativeMachine * Screen.height - 3 + (machineIndex + (machineIndex >= 5 ? -3 : 0)) * 38;
@@ -255,7 +257,7 @@ public class SelectionGUI : MonoBehaviour {
 						{										
 							audioNext.Play();		
 	
-							GameController.playerCarIndex = (int)currentMachine;
+							GameController.playerCarIndex = selectionCamera.cameraSpots[0].currentTarget;
 														
 							blocked = true;
 							FadeMenu (MenuType.CHOOSING_CHARACTER);			

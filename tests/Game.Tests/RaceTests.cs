@@ -132,8 +132,14 @@ public class RaceTests
 	public void RespawnsOnOneSpotAreQueued() {
 		GameController game = Play.Race();
 		Engine.Frames(110);
-		CarController a = Play.Car(game.GetRacers()[0]), b = Play.Car(game.GetRacers()[1]);
-		Vector3 spot = Levels.RingPoint(20, Levels.MidRadius) + Vector3.up;
+		CarController a = Play.Car(game.GetRacers()[0]), b = Play.Car(game.GetRacers()[1]), c = Play.Car(game.GetRacers()[2]);
+		Vector3 spot = Levels.RingPoint(20, Levels.MidRadius) + Vector3.up, next = Levels.RingPoint(40, Levels.MidRadius) + Vector3.up;
+		game.RespawnCar(c, next, Time.time);
+		Engine.Frames(1);
+		game.RespawnCar(a, next, Time.time);
+		Engine.Frames(1);
+		Assert.True(Vector3.Distance(c.transform.position, next) < 1);
+		Assert.True(Vector3.Distance(a.transform.position, next) > 5);
 		game.RespawnCar(a, spot, Time.time);
 		game.RespawnCar(b, spot, Time.time);
 		Engine.Frames(1);
