@@ -251,7 +251,7 @@ namespace UnityEngine
 		public static float value { get { return (float)rng.NextDouble(); } }
 		/// <summary>Integer range: max excluded.</summary>
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
-		/// <summary>Float range: both ends included.</summary>
+		/// <summary>Float range: a value from min up to max.</summary>
 		public static float Range(float min, float max) { return min + (max - min) * value; }
 	}
 }
