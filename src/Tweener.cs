@@ -38,13 +38,7 @@ public sealed class Tweener : MonoBehaviour {
 			// with an empty tweenList is built and earlier tweens are gone. This outer check also
 			// skips the lock on the common path.
 			if(instance == null) {
-				object t;
-				t = syncRoot;	
-
-				// Enter and Exit in try/finally release the lock even if creating the component
-				// throws.
-				System.Threading.Monitor.Enter(t);
-				try {
+				lock(syncRoot) {
 					// Checked again under the lock so two racing callers cannot both create an
 					// instance.
 					if(instance == null && Tweener.working && !Application.isLoadingLevel) {
@@ -55,11 +49,6 @@ public sealed class Tweener : MonoBehaviour {
 						instance.tweenList = new Dictionary<TweenReference, TweenObject>();
 						instance.StartCoroutine(instance.UpdateTweens());
 					}
-				}
-				finally
-				{
-           				System.Threading.Monitor.Exit(t);
-
 				}
 			}
 			return instance;
