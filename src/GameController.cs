@@ -80,7 +80,7 @@ public class GameController : MonoBehaviour {
 	private GameObject playerCar;
 	
 	//racePosition
-	private int tmp;
+	private int startState;
 	private List<int> racersPositions;
 	private List<int> racersPositionsSorted;
 	private int racersLap;
@@ -219,14 +219,13 @@ public class GameController : MonoBehaviour {
 			GameObject newKit; Material newMaterial; GameObject newCharacter;
 			// The last grid slot is kept for the player; all other slots become opponents.
 			if(i != racersNumbers-1) {
-				int carId = 0; List<int> randomNr;
+				int carId = 0;
 				do {
 					// The loop repeats until the random index 0..9 is not already taken, so every
 					// opponent gets a different car from the player and each other; carKits and
 					// carMaterials need at least 10 entries and there must be fewer opponents than
 					// car choices, or this never ends.
-					randomNr = orderedRacers;
-					carId = randomNr.Contains(carId = (int) (Random.value*10))==true? carId: carId;
+					carId = (int) (Random.value*10);
 				} while(orderedRacers.Contains(carId));
 				orderedRacers.Add(carId);
 				carController.carId = carId; 
@@ -273,7 +272,7 @@ public class GameController : MonoBehaviour {
 			racer.BroadcastMessage("StartRaceAll", startRace);
 		}
 		
-		tmp = 0;
+		startState = 0;
 		racersPositions = new List<int>();
 		racersPositionsSorted = new List<int>();
 		
@@ -320,7 +319,7 @@ public class GameController : MonoBehaviour {
 		cam.noise = playerNitro.UsingNitro;
 		
 		//racePosition
-		if(tmp == 0) {
+		if(startState == 0) {
 			// Before the countdown ends the position is set past the racer count;
 			// ControlRacePositions overwrites it every frame until the finish.
 			positionPrint = racers.Length+1;
@@ -331,7 +330,7 @@ public class GameController : MonoBehaviour {
 					racer.BroadcastMessage("StartRaceAll", startRace);
 				}
 				
-				tmp = 1;
+				startState = 1;
 			}
 		}
 		
@@ -572,8 +571,7 @@ public class GameController : MonoBehaviour {
 			pos.height = 25;
 			
 			Color prevColor = GUI.color;
-			Color newColor = new Color();
-			newColor = prevColor;
+			Color newColor = prevColor;
 			newColor.a = alphaLapTime;
 			GUI.color = newColor;
 			// Shows the time of the lap just completed; this relies on lap being at least 1
@@ -814,8 +812,7 @@ public class GameController : MonoBehaviour {
 			pos.width = Screen.width;
 			pos.height = Screen.height;
 			guiColor = GUI.color;
-			Color newGuiColor =  new Color(guiColor.r, guiColor.g, guiColor.b, alphaBlackTexture);
-			GUI.color = newGuiColor;
+			GUI.color = new Color(guiColor.r, guiColor.g, guiColor.b, alphaBlackTexture);
 			GUI.DrawTexture(pos, blackTexture);
 			GUI.color = guiColor;
 		}
@@ -840,10 +837,9 @@ public class GameController : MonoBehaviour {
 	}
 	
 	public static string FormatTime(float time) {
-		float t = time;
-		int minutes = (int) t / 60;
+		int minutes = (int) time / 60;
 		// Example: 75.4321 seconds gives 01:15.432; the fraction is left-padded to three digits.
-		int seconds = (int) t % 60;
+		int seconds = (int) time % 60;
 		int fraction = (int) (time * 1000);
 		fraction = fraction%1000;
 		
