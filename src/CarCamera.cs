@@ -38,11 +38,11 @@ public class CarCamera : MonoBehaviour {
 		// following resumes from wherever the animation left it.
 		if(animation == null || !animation.isPlaying)
 		{
-			Vector3 wheight = target.TransformDirection(targetOffset); 
+			Vector3 worldOffset = target.TransformDirection(targetOffset); 
 		
 				
 			float wantedRotationAngle = target.eulerAngles.y;
-          	float wantedHeight = target.position.y + wheight.y + height;	
+          	float wantedHeight = target.position.y + worldOffset.y + height;	
         	
 			float currentRotationAngle = baseRotation.eulerAngles.y;
     		float currentHeight = basePosition.y;
@@ -66,13 +66,13 @@ public class CarCamera : MonoBehaviour {
 			
 			Quaternion currentRotation = Quaternion.Euler(0, currentRotationAngle, 0);
 
-			basePosition = target.position + wheight;
+			basePosition = target.position + worldOffset;
 			basePosition -= currentRotation * Vector3.forward * distance;
 			basePosition.y = currentHeight;
 			
 			transform.position = basePosition;
 
-			transform.LookAt(target.position + wheight);
+			transform.LookAt(target.position + worldOffset);
 			baseRotation = transform.rotation;
 		}
 		else

@@ -709,22 +709,22 @@ public partial class CarController : MonoBehaviour
 			Vector3 direction;
 			Vector3 repulsionForce;
 			Vector3 normal;
-			GameObject closestOpRacer;
+			GameObject opRacer;
 			
 			for(int i = 0; i < opRacers.Length; i++)
 			{
-				closestOpRacer = opRacers[i];
+				opRacer = opRacers[i];
 				
-				direction = rigidbody.position - closestOpRacer.rigidbody.position;
+				direction = rigidbody.position - opRacer.rigidbody.position;
 			
 				
 				angle = Vector3.Angle(direction, transform.forward);
-				distanceFacing = Vector3.Distance(closestOpRacer.rigidbody.position ,rigidbody.position);
+				distanceFacing = Vector3.Distance(opRacer.rigidbody.position ,rigidbody.position);
 				
 				if(distanceFacing < 7)
 				{
 				
-					velocity = Mathf.Abs(rigidbody.velocity.sqrMagnitude - closestOpRacer.rigidbody.velocity.sqrMagnitude);
+					velocity = Mathf.Abs(rigidbody.velocity.sqrMagnitude - opRacer.rigidbody.velocity.sqrMagnitude);
 					
 					normal = direction.normalized;
 					magnitude = direction.magnitude;
@@ -827,17 +827,14 @@ public partial class CarController : MonoBehaviour
 			
 			if(alphaWrongWay > 0)
 			{
-				Rect rect;
-				rect = new Rect();
+				Rect rect = new Rect();
             	rect.x = (Screen.width/2) - (wrongWayTexture.width/2);
             	rect.y = (Screen.height/2) - (wrongWayTexture.height/2);
             	rect.width = wrongWayTexture.width;
             	rect.height = wrongWayTexture.height;
 
             	Color origColor = GUI.color;
-            	Color  newColor = new Color(origColor.r,origColor.g,origColor.b,alphaWrongWay);
-       
-            	GUI.color = newColor;
+            	GUI.color = new Color(origColor.r,origColor.g,origColor.b,alphaWrongWay);
 	            GUI.DrawTexture(rect, wrongWayTexture);
 				GUI.color = origColor;
 			}

@@ -86,8 +86,8 @@ public class LapTimeController : MonoBehaviour {
 					if(lap == 0) {
 						startTime = Time.time;
 						if(tag == "Player") {
-							var i = (CarController)gameObject.GetComponent(typeof(CarController));
-							StartCoroutine(ServerConnection.CreateScoreRow(i.carId, i.charId, RetrieveScoreID));
+							var carController = (CarController)gameObject.GetComponent(typeof(CarController));
+							StartCoroutine(ServerConnection.CreateScoreRow(carController.carId, carController.charId, RetrieveScoreID));
 							Application.ExternalCall("ga.track", "/brand/nitro/site/game/largada");
 						}
 					} else if(lap == totalLaps) {
@@ -135,10 +135,10 @@ public class LapTimeController : MonoBehaviour {
 			externalInterface.AddComponent(typeof(ExternalCommunication));
 			ExternalCommunication.Add(new ExternalEventSimple(GameController.OnPlayAgain));
 			
-			var i = (CarController)gameObject.GetComponent(typeof(CarController));
+			var carController = (CarController)gameObject.GetComponent(typeof(CarController));
 			Tweener.AddTween(raceData, "alphaBlackTexture", 1f, 0.5f, delegate {
 				
-				ExternalCommunication.CallFlashFunction("exchangeRaceData", Loader.flashId, i.carId, i.charId, GameController.FormatTime(raceTime), raceData.GetPlayerPosition(), rank, scoreId, ServerConnection.GenerateSecretHash(Convert.ToString(scoreId, CultureInfo.InvariantCulture)));
+				ExternalCommunication.CallFlashFunction("exchangeRaceData", Loader.flashId, carController.carId, carController.charId, GameController.FormatTime(raceTime), raceData.GetPlayerPosition(), rank, scoreId, ServerConnection.GenerateSecretHash(Convert.ToString(scoreId, CultureInfo.InvariantCulture)));
 				
 				SelectionGUI.fullScreenState = Screen.fullScreen;
 				GameController.SetFullScreen(false);

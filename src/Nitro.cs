@@ -50,8 +50,8 @@ public class Nitro : MonoBehaviour {
     
     IEnumerator RaiseNitro(float value, float time) {
     
-    	float _time, valueHelper, total;
-    	_time = Time.time;
+    	float startTime, valueHelper, total;
+    	startTime = Time.time;
     	valueHelper = 0;
     	total = 0;
     
@@ -59,7 +59,7 @@ public class Nitro : MonoBehaviour {
 			
 			// Adds only this frame's share of value spread over time seconds, capped so the total
 			// never exceeds value.
-			valueHelper = Mathf.Clamp(value * (Time.time - _time) / time, 0, value) - total;
+			valueHelper = Mathf.Clamp(value * (Time.time - startTime) / time, 0, value) - total;
 			total += valueHelper;
 			
 			nitro = Mathf.Clamp(nitro + valueHelper, 0, maxNitros*valueNitro);
