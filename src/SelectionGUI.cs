@@ -189,8 +189,7 @@ public class SelectionGUI : MonoBehaviour {
 
 	void OnGUI ()
 	{				
-		Rect rect;
-		rect = new Rect();
+		Rect rect = new Rect();
 
 		Color defaultColor = GUI.color;
 		Color tempColor = GUI.color;		
@@ -200,8 +199,7 @@ public class SelectionGUI : MonoBehaviour {
 		
 		if (changingMenu)
 		{
-			Color c = new Color(defaultColor.r, defaultColor.g, defaultColor.b, alphaChangingMenu); 
-			GUI.color = c;			
+			GUI.color = new Color(defaultColor.r, defaultColor.g, defaultColor.b, alphaChangingMenu);
 		}				
 		
 		if (currentMenu == MenuType.CHOOSING_MACHINE)
@@ -299,7 +297,7 @@ public class SelectionGUI : MonoBehaviour {
 					}
 					else if((lastInt < 5 && currentInt >= 5) || (lastInt >= 5 && currentInt < 5))
 					{
-						var intTarget = new float();
+						float intTarget;
 						if(lastInt < 5 && currentInt >= 5)
 							intTarget = Mathf.Min(currentInt - 3, 4);
 						else
@@ -336,8 +334,7 @@ public class SelectionGUI : MonoBehaviour {
 			Color c = GUI.color;
 			if (changingMachine)
 			{
-				Color c2 = new Color(defaultColor.r, defaultColor.g, defaultColor.b, alphaChangingMachine); 
-				GUI.color = c2;
+				GUI.color = new Color(defaultColor.r, defaultColor.g, defaultColor.b, alphaChangingMachine);
 			}
 
 			// team
@@ -368,8 +365,7 @@ public class SelectionGUI : MonoBehaviour {
 			if (overNext)
 			{
 				tempColor = GUI.color;
-				Color tempColor2 = new Color(0.75f, 0.75f, 0.75f, 1);
-				GUI.color = tempColor2;
+				GUI.color = new Color(0.75f, 0.75f, 0.75f, 1);
 			}
 			
 			GUI.DrawTexture(rect, nextButtonTexture);
@@ -379,8 +375,7 @@ public class SelectionGUI : MonoBehaviour {
 			
 			if (changingMenu)
 			{
-				Color tempColor2 = new Color(defaultColor.r, defaultColor.g, defaultColor.b, alphaChangingMenu); 
-				GUI.color = tempColor2;			
+				GUI.color = new Color(defaultColor.r, defaultColor.g, defaultColor.b, alphaChangingMenu);
 			}				
 			
 			// machines
@@ -396,8 +391,7 @@ public class SelectionGUI : MonoBehaviour {
 				Color defaultColor2 = GUI.color;
 				if (machines[i].machineType != currentMachine && machines[i].machineType != pointedMachine)
 				{
-					Color tempColor2 = new Color(0.5f, 0.5f, 0.5f, alphaChangingMenu); 
-					GUI.color = tempColor2;
+					GUI.color = new Color(0.5f, 0.5f, 0.5f, alphaChangingMenu);
 				}
 				GUI.DrawTexture(rect, machines[i].machineTexture);	
 				
@@ -444,8 +438,7 @@ public class SelectionGUI : MonoBehaviour {
 				Color c = GUI.color;
 				if (characters[i].characterType != currentCharacter && characters[i].characterType != pointedCharacter)
 				{
-					Color c2 = new Color(0.5f, 0.5f, 0.5f, alphaChangingMenu); 
-					GUI.color = c2;
+					GUI.color = new Color(0.5f, 0.5f, 0.5f, alphaChangingMenu);
 				}
 				GUI.DrawTexture(rect, characters[i].characterTexture);	
 				
@@ -578,8 +571,7 @@ public class SelectionGUI : MonoBehaviour {
 			if (overBack)
 			{
 				tempColor = GUI.color;
-				Color tempColor2 = new Color(0.75f, 0.75f, 0.75f, 1);
-				GUI.color = tempColor2;
+				GUI.color = new Color(0.75f, 0.75f, 0.75f, 1);
 			}
 				
 			GUI.DrawTexture(rect, backButtonTexture);
@@ -601,8 +593,7 @@ public class SelectionGUI : MonoBehaviour {
 			if (overNext)
 			{
 				tempColor = GUI.color;
-				Color tempColor2 = new Color(0.75f, 0.75f, 0.75f, 1);
-				GUI.color = tempColor2;
+				GUI.color = new Color(0.75f, 0.75f, 0.75f, 1);
 			}
 			
 			GUI.DrawTexture(rect, nextButtonTexture);
@@ -612,8 +603,7 @@ public class SelectionGUI : MonoBehaviour {
 			
 			if (changingMenu)
 			{
-				Color tempColor2 = new Color(defaultColor.r, defaultColor.g, defaultColor.b, alphaChangingMenu); 
-				GUI.color = tempColor2;			
+				GUI.color = new Color(defaultColor.r, defaultColor.g, defaultColor.b, alphaChangingMenu);
 			}						
 		}		
 		
@@ -626,27 +616,26 @@ public class SelectionGUI : MonoBehaviour {
 		rect.width = fullScreenTexture.width;
 		rect.height = fullScreenTexture.height;	
 		
-		bool out2 = false;
+		bool overFullScreen = false;
 		
 		Vector2 mousePos2 = Event.current.mousePosition;
 		if(mousePos2.x > rect.x && mousePos2.y > rect.y && mousePos2.x < rect.x + 38 && mousePos2.y < rect.y + 23)	
 		{
-			out2 = true;
+			overFullScreen = true;
 			
 			if (GameController.isMainButton() && Event.current.type == EventType.MouseUp)							
 				GameController.SetFullScreen(!Screen.fullScreen);											
 		}	
 		
-		if (out2)
+		if (overFullScreen)
 		{
 			tempColor = GUI.color;
-			Color tempColor2 = new Color(0.75f, 0.75f, 0.75f, 1);
-			GUI.color = tempColor2;
+			GUI.color = new Color(0.75f, 0.75f, 0.75f, 1);
 		}
 	
 		GUI.DrawTexture(rect, fullScreenTexture);		
 
-		if (out2)
+		if (overFullScreen)
 			GUI.color = tempColor;					
 		
 		rect.x = Screen.width - 88;
@@ -657,11 +646,11 @@ public class SelectionGUI : MonoBehaviour {
 		
 		mousePos2 = Event.current.mousePosition;
 		
-		bool out1 = false;
+		bool overExit = false;
 				
 		if(mousePos2.x > rect.x && mousePos2.y > rect.y && mousePos2.x < rect.x + 38 && mousePos2.y < rect.y + 23)	
 		{
-			out1 = true;
+			overExit = true;
 			
 			if (GameController.isMainButton() && Event.current.type == EventType.MouseUp)
 			{																							
@@ -685,15 +674,14 @@ public class SelectionGUI : MonoBehaviour {
 		}	
 		
 		Color c1 = GUI.color;
-		if (out1)
+		if (overExit)
 		{
-			Color tempColor3 = new Color(0.75f, 0.75f, 0.75f, 1);
-			GUI.color = tempColor3;
+			GUI.color = new Color(0.75f, 0.75f, 0.75f, 1);
 		}
 	
 		GUI.DrawTexture(rect, exitTexture);		
 		
-		if (out1)
+		if (overExit)
 			GUI.color = c1;
 		
 		if (!Screen.fullScreen)
